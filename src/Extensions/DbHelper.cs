@@ -1,0 +1,7 @@
+namespace aspnetDemo.Extensions
+{
+    public static class DbHelper
+    {
+        public static string strConn;
+    }
+}
