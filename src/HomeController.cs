@@ -67,7 +67,7 @@ namespace aspnetDemo.Controllers
             ViewBag.error = string.Empty;
             MySqlConnectionStringBuilder connBuilder = new MySqlConnectionStringBuilder();
             connBuilder["server"] = servername ?? string.Empty;
-            connBuilder["port"] = port ?? string.Empty;
+            if (!string.IsNullOrEmpty(port)) connBuilder["port"] = port;
             connBuilder["user"] = uid ?? string.Empty;
             connBuilder["password"] = pwd ?? string.Empty;
             connBuilder["database"] = database ?? string.Empty;
